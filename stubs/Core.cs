@@ -93,11 +93,11 @@ public sealed class Dispatcher : SynchronizationContext
 
     public void Run()
     {
-        while (_work.Any() || Timers.Any() || _operations > 0)
+        while (_work.Count > 0 || Timers.Any() || _operations > 0)
         {
             try
             {
-                if (_work.Any())
+                if (_work.Count > 0)
                 {
                     _work.Dequeue()();
                 }

@@ -29,7 +29,7 @@ public sealed class GlobalPreferencesPinMapService
         try
         {
             var root = XDocument.Load(path).Root;
-            var instruments = Named(root.Elements(), "Instruments").Elements().Select(element => (string)element.Attribute("name"));
+            var instruments = Named(root.Elements(), "Instruments").Elements().Select(element => (string)element.Attribute("name")).ToList();
             Connections = Named(Named(root.Elements(), "Connections").Elements(), "Connection")
                 .Select(element => new PinMapConnection { Instrument = new PinMapInstrument { Name = (string)element.Attribute("instrument") } })
                 .ToList();
