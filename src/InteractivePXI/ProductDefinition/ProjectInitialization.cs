@@ -69,7 +69,7 @@ namespace NationalInstruments.InteractivePXI.ProductDefinition
             string preferredDevice;
 
             // This runs before the idle callback, so a pinMap argument has already enabled the
-            // pin-site-aware preference by the time it is read at line 105.
+            // pin-site-aware preference by the time the callback reads it.
             CheckForPinMapCommandLine(arguments);
 
             if (!arguments.TryGetArgument(DeviceCommandLine, out preferredDevice))
@@ -142,7 +142,7 @@ namespace NationalInstruments.InteractivePXI.ProductDefinition
                 {
                     Mouse.OverrideCursor = null;
                     documentManager.CloseProject(false);
-                };
+                }
             };
 
             // The action waits until an active editor exists. This cast assumes the manager is the
