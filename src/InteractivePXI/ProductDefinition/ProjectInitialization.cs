@@ -179,7 +179,7 @@ namespace NationalInstruments.InteractivePXI.ProductDefinition
         private void CreateDocumentsForPinMapDevices(IDocumentManager documentManager, IDiscoveryCatalog discoveryCatalog)
         {
             var discoveredDevices = GetDiscoveredDevices(discoveryCatalog);
-            var pinMapDiscoveredDevices = GetDiscoveredDeviceInPinMap(discoveryCatalog);
+            var pinMapDiscoveredDevices = GetDiscoveredDevicesInPinMap(discoveryCatalog);
             var instrumentsInUse = InstrumentFactory.GetDevicesInUse(CompositionHostManager);
 
             // The branch order matters. The first two branches both require no pin-map matches and
@@ -225,7 +225,7 @@ namespace NationalInstruments.InteractivePXI.ProductDefinition
             }
         }
 
-        private IEnumerable<string> GetDiscoveredDeviceInPinMap(IDiscoveryCatalog discoveryCatalog)
+        private IEnumerable<string> GetDiscoveredDevicesInPinMap(IDiscoveryCatalog discoveryCatalog)
         {
             // When the pin map file is invalid or absent, the result is empty, and the caller
             // falls back to in-use instruments or the first discovered device.
